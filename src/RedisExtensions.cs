@@ -1,0 +1,46 @@
+using System.ComponentModel;
+using StackExchange.Redis;
+using GarsaNex.Util.Extensions;
+
+namespace GarsaNex.Util.Redis;
+
+internal static class RedisExtensions
+{
+	/// <summary>
+	/// Value types are stored as their ToString text so ToObject can parse them back; other objects
+	/// are serialized.
+	/// </summary>
+	internal static RedisValue ToRedisValue<T>(this T value)
+	{
+		return value switch
+		{
+			null => RedisValue.Null,
+			ValueType => value.ToString(),
+			string text => text,
+			_ => value.Serialize()
+		};
+	}
+
+	internal static T? ToObject<T>(this RedisValue value)
+	{
+		if (!value.HasValue)
+		{
+			return default;
+		}
+
+		// Nullable types are parsed as their underlying type, so "5" reads back as an int? of 5.
+		var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+
+		if (type == typeof(string))
+		{
+			return (T)(object)value.ToString();
+		}
+
+		if (type.IsValueType)
+		{
+			return (T)TypeDescriptor.GetConverter(type).ConvertFromString(value.ToString());
+		}
+
+		return value.ToString().Deserialize<T>();
+	}
+}
