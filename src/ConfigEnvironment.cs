@@ -30,6 +30,7 @@ internal class ConfigEnvironment
 
 	private static Dictionary<string, RedisDatabase> Load()
 	{
+		var multiplexers = new List<ConnectionMultiplexer>();
 		try
 		{
 			var encrypt = new AesHelper(AppSettings.Configuration.GetSection("Encrypt").Value.FromObject());
@@ -52,6 +53,7 @@ internal class ConfigEnvironment
 
 				// One multiplexer per server is shared by all of that server's databases.
 				var multiplexer = Connect(options, dataSource);
+				multiplexers.Add(multiplexer);
 				foreach (var database in server.GetSection("Databases").GetChildren())
 				{
 					// Each child's key is the lookup name and its value the database number, for
@@ -81,7 +83,8 @@ internal class ConfigEnvironment
 		catch (Exception exception)
 		{
 			// Any failure, including those already wrapped above, is reported as a configuration
-			// read failure.
+			// read failure, and the connections already opened are closed.
+			multiplexers.ForEach(multiplexer => multiplexer.Dispose());
 			throw BusinessException.Get(exception).Add(ExceptionInfoType.SystemError, "Redis 配置读取失败");
 		}
 	}

@@ -7,15 +7,15 @@ namespace GarsaNex.Util.Redis;
 internal static class RedisExtensions
 {
 	/// <summary>
-	/// Value types are stored as their ToString text so ToObject can parse them back; other objects
-	/// are serialized.
+	/// Primitives and enums are stored as their ToString text so ToObject can parse them back; other
+	/// objects, structs and dates included, are serialized.
 	/// </summary>
 	internal static RedisValue ToRedisValue<T>(this T value)
 	{
 		return value switch
 		{
 			null => RedisValue.Null,
-			ValueType => value.ToString(),
+			ValueType when value.GetType() is { IsPrimitive: true } or { IsEnum: true } => value.ToString(),
 			string text => text,
 			_ => value.Serialize()
 		};
@@ -36,7 +36,7 @@ internal static class RedisExtensions
 			return (T)(object)value.ToString();
 		}
 
-		if (type.IsValueType)
+		if (type.IsPrimitive || type.IsEnum)
 		{
 			return (T)TypeDescriptor.GetConverter(type).ConvertFromString(value.ToString());
 		}

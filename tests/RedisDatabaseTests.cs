@@ -6,6 +6,8 @@ public class RedisDatabaseTests : IClassFixture<RedisServer>
 {
 	public record Item(string Name, int Count, List<string> Tags);
 
+	public record struct Point(int X, int Y);
+
 	[Fact]
 	public async Task NamedDatabaseUsesItsNumberAndDecryptedPassword()
 	{
@@ -24,10 +26,15 @@ public class RedisDatabaseTests : IClassFixture<RedisServer>
 		await database.SaveObjectAsync("item", item);
 		await database.SaveObjectAsync("int", 5);
 		await database.SaveObjectAsync<int?>("nullable", 7);
+		var when = new DateTime(2026, 12, 14, 1, 2, 3, 456, DateTimeKind.Utc);
+		await database.SaveObjectAsync("when", when);
+		await database.SaveObjectAsync("point", new Point(1, 2));
 		Assert.Equivalent(item, await database.GetObjectAsync<Item>("item"), strict: true);
 		Assert.Equal("""{"Name":"apple","Count":3,"Tags":["red","ripe"]}""", database.Database.StringGet("item"));
 		Assert.Equal(5, await database.GetObjectAsync<int>("int"));
 		Assert.Equal(7, await database.GetObjectAsync<int?>("nullable"));
+		Assert.Equal(when.ToString("O"), (await database.GetObjectAsync<DateTime>("when")).ToString("O"));
+		Assert.Equal(new Point(1, 2), await database.GetObjectAsync<Point>("point"));
 		Assert.Null(await database.GetObjectAsync<int?>("missing"));
 		Assert.Equal(0, await database.GetObjectAsync<int>("missing"));
 	}
