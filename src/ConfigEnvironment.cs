@@ -15,11 +15,11 @@ internal class ConfigEnvironment
 	/// Lazy defers reading configuration and connecting until the first lookup; if Load throws, the
 	/// default thread-safe mode caches that exception for later lookups.
 	/// </summary>
-	private readonly Lazy<Dictionary<string, RedisDatabase>> redisDatabaseList = new(Load);
+	private readonly Lazy<Dictionary<string, RedisDatabase>> redisDatabases = new(Load);
 
 	internal RedisDatabase GetDatabase(string name)
 	{
-		if (!redisDatabaseList.Value.TryGetValue(name, out var redisDatabase))
+		if (!redisDatabases.Value.TryGetValue(name, out var redisDatabase))
 			throw BusinessException.Get(ExceptionInfoType.SystemError, "Redis 数据源不存在", new
 			{
 				Name = name
