@@ -33,7 +33,7 @@ internal class ConfigEnvironment
 		var multiplexers = new List<ConnectionMultiplexer>();
 		try
 		{
-			var encrypt = new AesHelper(AppSettings.Configuration.GetSection("Encrypt").Value.FromObject());
+			var aes = new AesHelper(AppSettings.Configuration.GetSection("Encrypt").Value.FromObject());
 
 			var collection = new Dictionary<string, RedisDatabase>();
 			foreach (var server in AppSettings.Configuration.GetSection("GarsaNex.Util.Redis:Servers").GetChildren())
@@ -48,7 +48,7 @@ internal class ConfigEnvironment
 				// decrypted.
 				if (passwordText != "")
 				{
-					options.Password = encrypt.Decrypt(passwordText);
+					options.Password = aes.Decrypt(passwordText);
 				}
 
 				// One multiplexer per server is shared by all of that server's databases.
