@@ -15,7 +15,7 @@ internal static class RedisExtensions
 		return value switch
 		{
 			null => RedisValue.Null,
-			ValueType when value.GetType() is { IsPrimitive: true } or { IsEnum: true } => value.ToString(),
+			ValueType when value.GetType().IsStoredAsText() => value.ToString(),
 			string text => text,
 			_ => value.Serialize()
 		};
@@ -36,11 +36,16 @@ internal static class RedisExtensions
 			return (T)(object)value.ToString();
 		}
 
-		if (type.IsPrimitive || type.IsEnum)
+		if (type.IsStoredAsText())
 		{
 			return (T)TypeDescriptor.GetConverter(type).ConvertFromString(value.ToString());
 		}
 
 		return value.ToString().Deserialize<T>();
+	}
+
+	private static bool IsStoredAsText(this Type type)
+	{
+		return type.IsPrimitive || type.IsEnum;
 	}
 }
